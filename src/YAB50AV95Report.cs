@@ -100,13 +100,11 @@ namespace WPFExcelReport
                     Queue queFieldName2;
                     queFieldName2 = new Queue();
                     queFieldName2.Enqueue("WEI");
-                    // DivideBy100 takes a Queue of field names; WEI is queued here, and RECWEI is
-                    // added to the same queue below, so the second call also receives WEI again.
+                    // DivideBy100 takes the field names off the queue, so WEI is divided once
+                    // here and RECWEI once below.
                     DivideBy100(dtYABPOS, queFieldName2);
 
 
-                    // The queue still holds WEI from the call above, so this second call passes
-                    // both WEI and RECWEI, and WEI goes through DivideBy100 twice in all.
                     queFieldName2.Enqueue("RECWEI");
                     DivideBy100(dtYABPOS, queFieldName2);
 
@@ -742,10 +740,7 @@ namespace WPFExcelReport
             exAgent.Company = this.strCompany;
             exAgent.strExcelFile = this.strExcelFile;
 
-            // The date parts are joined without zero padding. For example, 2 Jan and 21 Jan both
-            // start as "20XX" + "1", and 1 Dec and 11 Jan both read "...112", so file names from
-            // different days can be the same.
-            string day =   System.DateTime.Now.Year.ToString()+System.DateTime.Now.Month.ToString()+System.DateTime.Now.Day.ToString();
+            string day = System.DateTime.Now.ToString("yyyyMMdd");
             
             newFileName = "Planning\\染色\\染色订单进度"+day+".xls";
             // The current short time with the colons removed (for example "1435") is passed as the
