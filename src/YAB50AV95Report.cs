@@ -161,9 +161,10 @@ namespace WPFExcelReport
             }
             catch (Exception ex)
             {
-                // A failure at any point is only logged. The caller then gets dsABPOS, which is
-                // empty if the failure came before the merge, and no exception is raised.
+                // A failure at any point, also in the calls that fill in a row, is logged and
+                // raised again, so no report is written from missing or partial data.
                 ReflectionStudio.Core.Events.Tracer.Error(ex.StackTrace, ex);
+                throw;
             }
 
 
@@ -210,11 +211,10 @@ namespace WPFExcelReport
                         // G row is also ignored.
                         if (dr["ABPWAKZ"].ToString() == "R")
                         {
-                            // Each entry has the form article-colour-variant;. A Contains check on
-                            // the whole string skips repeats, but it also skips any entry that
-                            // appears inside a longer entry already in the list.
+                            // Each entry has the form article-colour-variant;. The check looks for
+                            // the entry after a ';', so only a whole repeated entry is skipped.
                             YarndesTMP = dr["ABPART"].ToString().Trim() + "-" + dr["ABPFARBE"].ToString().Trim() + "-" + dr["ABPVAR"].ToString().Trim() + ";";
-                            if (!Yarndes.Contains(YarndesTMP))
+                            if (!(";" + Yarndes).Contains(";" + YarndesTMP))
                             {
                                 Yarndes = Yarndes + YarndesTMP;
                             }
@@ -245,7 +245,7 @@ namespace WPFExcelReport
                                 {
 
                                     YarndesTMP = dr1["ABPART"].ToString().Trim() + "-" + dr1["ABPFARBE"].ToString().Trim() + "-" + dr1["ABPVAR"].ToString().Trim() + ";";
-                                    if (!Yarndes.Contains(YarndesTMP))
+                                    if (!(";" + Yarndes).Contains(";" + YarndesTMP))
                                     {
                                         Yarndes = Yarndes + YarndesTMP;
 
@@ -284,7 +284,7 @@ namespace WPFExcelReport
                                     if (dr2["ABPWAKZ"].ToString() == "R")
                                     {
                                         YarndesTMP = dr2["ABPART"].ToString().Trim() + "-" + dr2["ABPFARBE"].ToString().Trim() + "-" + dr2["ABPVAR"].ToString().Trim() + ";";
-                                        if (!Yarndes.Contains(YarndesTMP))
+                                        if (!(";" + Yarndes).Contains(";" + YarndesTMP))
                                         {
                                             Yarndes = Yarndes + YarndesTMP;
                                         }
@@ -310,7 +310,7 @@ namespace WPFExcelReport
                                             foreach (DataRow dr3 in ds2.Tables[0].Rows)
                                             {
                                                 YarndesTMP = dr3["ABPART"].ToString().Trim() + "-" + dr3["ABPFARBE"].ToString().Trim() + "-" + dr3["ABPVAR"].ToString().Trim() + ";";
-                                                if (!Yarndes.Contains(YarndesTMP))
+                                                if (!(";" + Yarndes).Contains(";" + YarndesTMP))
                                                 {
                                                     Yarndes = Yarndes + YarndesTMP;
                                                 }
@@ -340,7 +340,7 @@ namespace WPFExcelReport
                                                 if (dr3["ABPWAKZ"].ToString() == "R")
                                                 {
                                                     YarndesTMP = dr3["ABPART"].ToString().Trim() + "-" + dr3["ABPFARBE"].ToString().Trim() + "-" + dr3["ABPVAR"].ToString().Trim() + ";";
-                                                    if (!Yarndes.Contains(YarndesTMP))
+                                                    if (!(";" + Yarndes).Contains(";" + YarndesTMP))
                                                     {
                                                         Yarndes = Yarndes + YarndesTMP;
                                                     }
@@ -367,7 +367,7 @@ namespace WPFExcelReport
                                                         foreach (DataRow dra in ds4.Tables[0].Rows)
                                                         {
                                                             YarndesTMP = dra["ABPART"].ToString().Trim() + "-" + dra["ABPFARBE"].ToString().Trim() + "-" + dra["ABPVAR"].ToString().Trim() + ";";
-                                                            if (!Yarndes.Contains(YarndesTMP))
+                                                            if (!(";" + Yarndes).Contains(";" + YarndesTMP))
                                                             {
                                                                 Yarndes = Yarndes + YarndesTMP;
                                                             }
@@ -412,6 +412,7 @@ namespace WPFExcelReport
             catch (Exception ex)
             {
                 ReflectionStudio.Core.Events.Tracer.Error(ex.StackTrace, ex);
+                throw;
             }
             return ds;
         }
@@ -463,6 +464,7 @@ namespace WPFExcelReport
             catch (Exception ex)
             {
                 ReflectionStudio.Core.Events.Tracer.Error(ex.StackTrace, ex);
+                throw;
             }
             return ds;
 
@@ -508,6 +510,7 @@ namespace WPFExcelReport
             catch (Exception ex)
             {
                 ReflectionStudio.Core.Events.Tracer.Error(ex.StackTrace, ex);
+                throw;
             }
             return ds;
 
@@ -560,7 +563,7 @@ namespace WPFExcelReport
                         A = strA + ";";//因为染厂名字带有空格导致过滤不到相同名称。
                         // An empty name gives just ";". It is skipped so the list does not get
                         // empty entries.
-                        if (DFactory.Contains(A) || A == ";")
+                        if ((";" + DFactory).Contains(";" + A) || A == ";")
                         {
 
                         }
@@ -581,6 +584,7 @@ namespace WPFExcelReport
             catch (Exception ex)
             {
                 ReflectionStudio.Core.Events.Tracer.Error(ex.StackTrace, ex);
+                throw;
             }
             return ds;
         }
@@ -642,6 +646,7 @@ namespace WPFExcelReport
             catch (Exception ex)
             {
                 ReflectionStudio.Core.Events.Tracer.Error(ex.StackTrace, ex);
+                throw;
             }
             return ds;
 
