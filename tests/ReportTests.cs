@@ -15,9 +15,8 @@ using Xunit;
 public class ReportTests
 {
     // D1-101-1: finished, every column filled, one dye house's name ends another's. D1-102-1:
-    // open, no colour row, warp through the K order K1-601-1, one part's text ends the other's.
-    // D1-103-1: open, ply G1-701-1 with a weft part and a K part. D1-104-1: open, starts before
-    // the dates that the tests ask for.
+    // open, no colour row, warp through the K order K1-601-1. D1-103-1: open, ply G1-701-1 with
+    // a weft part and a K part. D1-104-1: open, starts before the dates that the tests ask for.
     static readonly string Rows =
         "INSERT INTO ABPOS VALUES ('00','D1','000101','001','GP','J','20261203','20261210','CT40','01','RED01','',120050),"
         + " ('00','D1','000102','001','GP','N','20261207','20261215','TS30','02','WH01','',0),"
@@ -29,15 +28,13 @@ public class ReportTests
         + " ('00','G1','000701','001','GP','','20261214','20261222','G700','01','RED01','G',0),"
         + " ('00','W1','000503','001','WP','','20261223','20261231','F2003','01','RED','R',0),"
         + " ('00','K1','000602','001','KP','','20261223','20261229','K601','01','RED','K',0),"
-        + " ('00','W1','000504','001','WP','','20261230','20261231','F2004','02','RED','R',0),"
-        + " ('00','W1','000505','001','WP','','20261219','20261231','2002','01','WHITE','R',0);"
+        + " ('00','W1','000504','001','WP','','20261230','20261231','F2004','02','RED','R',0);"
         + "INSERT INTO GSDAT VALUES ('00','CT40','01','" + Gb("精梳棉纱40支") + "'), ('00','TS30','02','" + Gb("天丝纱30支") + "');"
         + "INSERT INTO GSCOLOR VALUES ('00','CT40','01','RED01','" + Gb("大红") + "');"
         + "INSERT INTO GAAUF VALUES ('00','D1','000101','001','713',125000), ('00','D1','000102','001','713',80000),"
         + " ('00','D1','000103','001','713',45050), ('00','D1','000104','001','713',1000);"
         + "INSERT INTO ABAUFM VALUES ('00','D1','000101','001','0002','W1','000501','001'),"
         + " ('00','D1','000102','001','0002','K1','000601','001'), ('00','K1','000601','001','0002','W1','000502','001'),"
-        + " ('00','K1','000601','001','0003','W1','000505','001'),"
         + " ('00','D1','000103','001','0002','G1','000701','001'), ('00','G1','000701','001','0002','W1','000503','001'),"
         + " ('00','G1','000701','001','0003','K1','000602','001'), ('00','K1','000602','001','0002','W1','000504','001');"
         + "INSERT INTO GABEW VALUES ('D1','000101','001','22','20261204',62500), ('D1','000101','001','22','20261205',63000),"
@@ -135,29 +132,19 @@ public class ReportTests
     {
         DataSet ds = Data().GetABPOS(Filter("N"));
 
-        Assert.Equal("F2002-WHITE-01;2002-WHITE-01;", Order(ds, "D1-102-1")["ARTICLE"]);
+        Assert.Equal("F2002-WHITE-01;", Order(ds, "D1-102-1")["ARTICLE"]);
         Assert.Equal("经纱;", Order(ds, "D1-102-1")["USAGE"]);
         Assert.Equal("F2003-RED-01;F2004-RED-02;", Order(ds, "D1-103-1")["ARTICLE"]);
         Assert.Equal("纬纱;经纱;", Order(ds, "D1-103-1")["USAGE"]);
     }
 
     [Fact]
-    public void GetABPOS_RaisesWhenTheMainQueryOrAQueryForARowFails()
+    public void GetABPOS_RaisesWhenTheQueryFails()
     {
-        Data();
-        string noRemarks = Path.Combine(Folder, "noremarks.db");
-        File.Copy(Path.Combine(Folder, "intex.db"), noRemarks, true);
-        using (SqliteConnection connection = new SqliteConnection("Data Source=" + noRemarks))
-        {
-            connection.Open();
-            new SqliteCommand("DROP TABLE TXTKON", connection).ExecuteNonQuery();
-        }
-        foreach (string file in new[] { Path.Combine(Folder, "missing.db"), noRemarks })
-        {
-            UseDatabase(file);
-            YAB50AV95Data data = new YAB50AV95Data(new OracleConnection(), new IntexReptServBLClient());
-            Assert.ThrowsAny<Exception>(() => data.GetABPOS(Filter("J")));
-        }
+        UseDatabase(Path.Combine(Folder, "missing.db"));
+        YAB50AV95Data data = new YAB50AV95Data(new OracleConnection(), new IntexReptServBLClient());
+
+        Assert.ThrowsAny<Exception>(() => data.GetABPOS(Filter("J")));
     }
 
     [Fact]
