@@ -14,9 +14,9 @@ namespace WPFExcelReport
         {
         }
 
-        public BaseReport(Dictionary<string, object> dicParamater)
+        public BaseReport(Dictionary<string, object> dicParameter)
         {
-            dsSource = (DataSet)dicParamater["dsSource"];
+            dsSource = (DataSet)dicParameter["dsSource"];
         }
 
         /// <summary>

@@ -21,11 +21,11 @@ namespace WPFExcelReport
             DataRow dwABPOS = dtFilter.NewRow();
 
             YAB50AV95Data data = new YAB50AV95Data(new OracleConnection(), new IntexReptServBLClient());
-            Dictionary<string, object> dicParamater = new Dictionary<string, object>();
-            dicParamater["dsSource"] = data.GetABPOS(dwABPOS);
-            dicParamater["Company"] = "ZENVAREL";
-            dicParamater["ExcelFile"] = "ZENVAREL\\ZENVARELPlanningReport.xls";
-            new YAB50AV95Report(dicParamater).WriteExcelReport("xls");
+            Dictionary<string, object> dicParameter = new Dictionary<string, object>();
+            dicParameter["dsSource"] = data.GetABPOS(dwABPOS);
+            dicParameter["Company"] = "ZENVAREL";
+            dicParameter["ExcelFile"] = "ZENVAREL\\ZENVARELPlanningReport.xls";
+            new YAB50AV95Report(dicParameter).WriteExcelReport("xls");
         }
     }
 }

@@ -673,8 +673,8 @@ namespace WPFExcelReport
 
         }
 
-        public YAB50AV95Report(Dictionary<string, object> dicParamater)
-            : base(dicParamater)
+        public YAB50AV95Report(Dictionary<string, object> dicParameter)
+            : base(dicParameter)
         {
             // This list sets the order of the Excel columns: column N of the sheet shows
             // columns[N]. Every name here must exist in the YABPOS table, or the row lookup in
@@ -697,21 +697,21 @@ namespace WPFExcelReport
             columns.Add("ENDDAT");
             columns.Add("REMARK");
 
-            this.strCompany = dicParamater["Company"].ToString().Trim();
-            this.strExcelFile = dicParamater["ExcelFile"].ToString().Trim();
+            this.strCompany = dicParameter["Company"].ToString().Trim();
+            this.strExcelFile = dicParameter["ExcelFile"].ToString().Trim();
         }
 
         /// <summary>
         /// Writes one sheet row for each YABPOS row, starting at row xStart. x is the row and y the
         /// column. Any exception is logged, and writing stops at the row where it happened.
         /// </summary>
-        public void FillInExcelData(ArrayList columns, DataSet setSoruce, int xStart = 2, int yStart = 1)
+        public void FillInExcelData(ArrayList columns, DataSet setSource, int xStart = 2, int yStart = 1)
         {
             try
             {
                 int x = xStart, y = yStart;
 
-                foreach (DataRow dw in setSoruce.Tables["YABPOS"].Rows)
+                foreach (DataRow dw in setSource.Tables["YABPOS"].Rows)
                 {
                     y = yStart;
                     foreach (string col in columns)
