@@ -730,9 +730,8 @@ namespace WPFExcelReport
 
         public void WriteExcelReport(string fileType)
         {
-            Queue aa = new Queue();
             string newFileName;
-            string salesOrder = "";
+            string newSheetName = "";
 
             string sheetName = "YAB50AV95";
             // This assignment replaces the ExcelFile value set in the constructor, so the template
@@ -748,11 +747,11 @@ namespace WPFExcelReport
             string day = System.DateTime.Now.ToString("yyyyMMdd");
             
             newFileName = "Planning\\染色\\染色订单进度"+day+".xls";
-            // The current short time with the colons removed (for example "1435") is passed as the
-            // third CreateNewSheet argument.
-            salesOrder = System.DateTime.Now.ToShortTimeString().Replace(":", "");
+            // The new sheet is named after the current short time with the colons removed (for
+            // example "1435").
+            newSheetName = System.DateTime.Now.ToShortTimeString().Replace(":", "");
 
-            exAgent.CreateNewSheet(newFileName, sheetName, salesOrder, "", "");
+            exAgent.CreateNewSheet(newFileName, sheetName, newSheetName, "", "");
 
 
             // Data rows start at row 3, so the first two rows of the template sheet are kept.
