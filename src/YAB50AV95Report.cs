@@ -204,7 +204,7 @@ namespace WPFExcelReport
                     String YarndesName = "";
                     String YarndesNameTMP = "";
 
-                    foreach (DataRow dr in dsResult.Tables["ABAUFM"].Rows)
+                    foreach (DataRow dr in dsResult.Tables[TypeName].Rows)
                     {
 
                         // Rows whose ABPWAKZ is not R, K or G add nothing. At the deepest level, a
@@ -426,7 +426,7 @@ namespace WPFExcelReport
         {
             DataSet ds = new DataSet();
             DataSet dsTmp = new DataSet();
-            DataTable dtYABPOS = null;
+            DataTable dtGABEW = null;
             try
             {
                 OracleCommand orlReadCommand = OracleDB.CreateCommand();
@@ -443,13 +443,13 @@ namespace WPFExcelReport
 
                 if (dsTmp.Tables.Count > 0)
                 {
-                    dtYABPOS = dsTmp.Tables[0];
-                    dtYABPOS.TableName = "GABEW";
+                    dtGABEW = dsTmp.Tables[0];
+                    dtGABEW.TableName = "GABEW";
 
 
                     // An aggregate query with no GROUP BY always returns one row. When no bookings
                     // match, that row holds NULLs, and ToString turns them into empty strings.
-                    foreach (DataRow dwTemp in dtYABPOS.Rows)
+                    foreach (DataRow dwTemp in dtGABEW.Rows)
                     {
                         dwABPOS["LASTDAT"] = dwTemp["LASTDAT"].ToString();
                         dwABPOS["ISSWEI"] = dwTemp["ISSWEI"].ToString();
@@ -476,7 +476,7 @@ namespace WPFExcelReport
         {
             DataSet ds = new DataSet();
             DataSet dsTmp = new DataSet();
-            DataTable dtYABPOS = null;
+            DataTable dtGABEW = null;
             try
             {
                 OracleCommand orlReadCommand = OracleDB.CreateCommand();
@@ -493,11 +493,11 @@ namespace WPFExcelReport
 
                 if (dsTmp.Tables.Count > 0)
                 {
-                    dtYABPOS = dsTmp.Tables[0];
-                    dtYABPOS.TableName = "GABEW";
+                    dtGABEW = dsTmp.Tables[0];
+                    dtGABEW.TableName = "GABEW";
 
 
-                    foreach (DataRow dwTemp in dtYABPOS.Rows)
+                    foreach (DataRow dwTemp in dtGABEW.Rows)
                     {
                         dwABPOS["RECDAT"] = dwTemp["RECDAT"].ToString();
                     }
@@ -525,7 +525,7 @@ namespace WPFExcelReport
             DataSet ds = new DataSet();
             DataSet dsTmp = new DataSet();
 
-            DataTable dtYABPOS = null;
+            DataTable dtABFOLGE = null;
             try
             {
                 OracleCommand orlReadCommand = OracleDB.CreateCommand();
@@ -543,8 +543,8 @@ namespace WPFExcelReport
 
                 if (dsTmp.Tables.Count > 0)
                 {
-                    dtYABPOS = dsTmp.Tables[0];
-                    dtYABPOS.TableName = "ABFOLGE";
+                    dtABFOLGE = dsTmp.Tables[0];
+                    dtABFOLGE.TableName = "ABFOLGE";
 
 
                     byte[] bb;
@@ -552,7 +552,7 @@ namespace WPFExcelReport
                     string A = "";
                     string DFactory = "";
 
-                    foreach (DataRow dwTemp in dtYABPOS.Rows)
+                    foreach (DataRow dwTemp in dtABFOLGE.Rows)
                     {
                         // The names are trimmed before the duplicate check. SQL DISTINCT compares
                         // the raw values, so names that differ only in padding still arrive as
@@ -598,7 +598,7 @@ namespace WPFExcelReport
         {
             DataSet ds = new DataSet();
             DataSet dsTmp = new DataSet();
-            DataTable dtYABPOS = null;
+            DataTable dtABJOUR = null;
             try
             {
                 OracleCommand orlReadCommand = OracleDB.CreateCommand();
@@ -619,15 +619,15 @@ namespace WPFExcelReport
 
                 if (dsTmp.Tables.Count > 0)
                 {
-                    dtYABPOS = dsTmp.Tables[0];
-                    dtYABPOS.TableName = "ABJOUR";
+                    dtABJOUR = dsTmp.Tables[0];
+                    dtABJOUR.TableName = "ABJOUR";
 
                     byte[] bb;
                     string strA;
                     string strFieldName = "";
                     string remark = "";
 
-                    foreach (DataRow dwTemp in dtYABPOS.Rows)
+                    foreach (DataRow dwTemp in dtABJOUR.Rows)
                     {
                         strFieldName = "REMARK";
                         bb = System.Text.Encoding.GetEncoding("ISO-8859-1").GetBytes(dwTemp[strFieldName].ToString().Trim());
