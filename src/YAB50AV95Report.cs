@@ -97,16 +97,15 @@ namespace WPFExcelReport
                     dtYABPOS.TableName = "YABPOS";
 
 
-                    Queue queFieldName2;
-                    queFieldName2 = new Queue();
-                    queFieldName2.Enqueue("WEI");
+                    Queue queFieldName = new Queue();
+                    queFieldName.Enqueue("WEI");
                     // DivideBy100 takes the field names off the queue, so WEI is divided once
                     // here and RECWEI once below.
-                    DivideBy100(dtYABPOS, queFieldName2);
+                    DivideBy100(dtYABPOS, queFieldName);
 
 
-                    queFieldName2.Enqueue("RECWEI");
-                    DivideBy100(dtYABPOS, queFieldName2);
+                    queFieldName.Enqueue("RECWEI");
+                    DivideBy100(dtYABPOS, queFieldName);
 
 
                     string strFieldName = "";
@@ -549,7 +548,7 @@ namespace WPFExcelReport
 
                     byte[] bb;
                     string strA;
-                    string A = "";
+                    string DFactoryTMP = "";
                     string DFactory = "";
 
                     foreach (DataRow dwTemp in dtABFOLGE.Rows)
@@ -560,16 +559,16 @@ namespace WPFExcelReport
                         bb = System.Text.Encoding.GetEncoding("ISO-8859-1").GetBytes(dwTemp["LSNAME1"].ToString().Trim());
                         strA = System.Text.Encoding.GetEncoding("gb2312").GetString(bb);
                         dwTemp["LSNAME1"] = strA;
-                        A = strA + ";";//因为染厂名字带有空格导致过滤不到相同名称。
+                        DFactoryTMP = strA + ";";//因为染厂名字带有空格导致过滤不到相同名称。
                         // An empty name gives just ";". It is skipped so the list does not get
                         // empty entries.
-                        if ((";" + DFactory).Contains(";" + A) || A == ";")
+                        if ((";" + DFactory).Contains(";" + DFactoryTMP) || DFactoryTMP == ";")
                         {
 
                         }
                         else
                         {
-                            DFactory += A;
+                            DFactory += DFactoryTMP;
                         }
 
                     }
