@@ -1,4 +1,4 @@
-#region Reflection Studio Asssembly Import
+#region Reflection Studio Assembly Import
 using System;
 using System.Text;
 using System.Windows;
@@ -50,7 +50,7 @@ namespace WPFExcelReport
             DataSet dsABPOS = new DataSet();
             DataSet dsTmp = new DataSet();
             DataTable dtYABPOS = null;
-            #region Retrieve YABMOMO
+            #region Retrieve YABPOS
             try
             {
                 OracleCommand orlReadCommand = OracleDB.CreateCommand();
